@@ -180,6 +180,7 @@ public class Guard : Defence
 					if (!path_iterator.MoveNext())
 					{
 						path_iterator.Reset();
+						path_iterator.MoveNext();
 					}
 				}
 			}
@@ -189,6 +190,7 @@ public class Guard : Defence
 			if (!patrol_iterator.MoveNext())
 			{
 				patrol_iterator.Reset();
+				patrol_iterator.MoveNext();
 			}
 			node = patrol_iterator.Current;
 			obj = new Vector3(node.Objective.x * 0.64f, node.Objective.y * 0.64f, transform.localPosition.z);
