@@ -137,7 +137,8 @@ public class ShadowMap : MonoBehaviour {
 				float theta = Mathf.Sign(dist.y) * Mathf.PI/2;
 				if (dist.x != 0) theta = Mathf.Atan2(dist.y, dist.x);
 				theta -= (direction/180f * Mathf.PI);
-				if (theta < -Mathf.PI) theta += Mathf.PI*2; // make this pesky buggy angle difference work
+				if (theta < -Mathf.PI) theta += Mathf.PI*2;
+				else if (theta > Mathf.PI) theta -= Mathf.PI*2;
 
 				bool clearLine = false;
 				// Quick angle check first.
