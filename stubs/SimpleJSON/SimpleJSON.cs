@@ -6,10 +6,13 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 
 namespace SimpleJSON {
 	public abstract class JSONNode {
+		internal static readonly JsonSerializerOptions Plain = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
 		public virtual JSONNode this[string key] { get { return null; } }
 		public virtual string Value { get { return string.Empty; } }
 		public virtual void Add(string key, JSONNode item) { }
@@ -108,7 +111,7 @@ namespace SimpleJSON {
 			sb.Append('{');
 			for (int i = 0; i < items.Count; i++) {
 				if (i > 0) sb.Append(',');
-				sb.Append(JsonSerializer.Serialize(items[i].Key)).Append(':');
+				sb.Append(JsonSerializer.Serialize(items[i].Key, Plain)).Append(':');
 				items[i].Value.Write(sb);
 			}
 			sb.Append('}');
@@ -129,7 +132,7 @@ namespace SimpleJSON {
 		public override string Value { get { return value; } }
 
 		internal override void Write(StringBuilder sb) {
-			sb.Append(quoted ? JsonSerializer.Serialize(value) : value);
+			sb.Append(quoted ? JsonSerializer.Serialize(value, Plain) : value);
 		}
 	}
 }
