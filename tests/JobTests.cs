@@ -117,8 +117,7 @@ public class JobTests {
 	[Fact]
 	public void DragMovesGuardAndSnapsBackFromWall() {
 		Play.Load("level1");
-		Level.instance.SpawnGuardAt(7, 4);
-		Guard guard = Play.Tile(7, 4).guard;
+		Guard guard = Play.SpawnGuard(7, 4);
 		Play.ClickTile(7, 4);
 		Play.Drag(Play.Pixel(7, 4), Play.Pixel(9, 4));
 		Assert.Same(guard, Play.Tile(9, 4).guard);
@@ -133,8 +132,7 @@ public class JobTests {
 	[Fact]
 	public void PatrolRouteByRightClicksLookModeClearAndRouteMode() {
 		Play.Load("level1");
-		Level.instance.SpawnGuardAt(7, 4);
-		Guard guard = Play.Tile(7, 4).guard;
+		Guard guard = Play.SpawnGuard(7, 4);
 		Play.ClickTile(7, 4);
 		Play.ClickTile(9, 9, 1);
 		Assert.Contains(Play.Tile(9, 9), guard.WalkNodes);
@@ -198,19 +196,13 @@ public class JobTests {
 	[Fact]
 	public void GuardCatchesIntruderWithLineSoundAndFade() {
 		Play.Load("level1");
-		Level.instance.SpawnGuardAt(7, 4);
-		Guard guard = Play.Tile(7, 4).guard;
-		TextWriter console = Console.Out;
-		StringWriter heard = new StringWriter();
-		Console.SetOut(heard);
-		try {
+		Guard guard = Play.SpawnGuard(7, 4);
+		string heard = Play.Heard(() => {
 			Play.StartNight();
 			Assert.True(Play.Until(() => Level.instance.GetListOfIntruders().Exists(i => i.IsCaptured()), 2000));
-		} finally {
-			Console.SetOut(console);
-		}
+		});
 		Intruder caught = Level.instance.GetListOfIntruders().Find(i => i.IsCaptured());
-		Assert.Contains("[sound] AlertSound", heard.ToString());
+		Assert.Contains("[sound] AlertSound", heard);
 		Assert.True(guard.GetComponentInChildren<LineRenderer>().endColor.a > 0.9f);
 		Play.Frames(10);
 		Assert.True(caught.GetComponent<SpriteRenderer>().color.a < 1);
@@ -249,24 +241,22 @@ public class JobTests {
 	[Fact]
 	public void LightingLitInEditOnlySightAtNight() {
 		Play.Load("level1");
-		Func<int, int, float> shade = (x, y) => Play.Find("ShadowTile (" + x + ", " + y + ")").GetComponent<SpriteRenderer>().color.a;
-		Level.instance.SpawnGuardAt(8, 4);
-		Guard guard = Play.Tile(8, 4).guard;
+		Guard guard = Play.SpawnGuard(8, 4);
 		guard.Direction = 90;
 		Play.Frames(5);
-		Assert.Equal(0, shade(8, 7));
+		Assert.Equal(0, Play.Shade(8, 7));
 		Play.StartNight();
 		Play.Frames(60);
-		Assert.True(shade(8, 5) < 0.2f);
-		Assert.True(shade(8, 7) > 0.5f);
-		Assert.True(shade(10, 4) > 0.5f);
+		Assert.True(Play.Shade(8, 5) < 0.2f);
+		Assert.True(Play.Shade(8, 7) > 0.5f);
+		Assert.True(Play.Shade(10, 4) > 0.5f);
 		ShadowMap shadow = Level.instance.GetComponentInChildren<ShadowMap>();
 		guard.Direction = 0;
 		shadow.ClearLight();
 		shadow.LightSightRange(guard);
 		for (int i = 0; i < 20; i++) shadow.UpdateLight();
-		Assert.True(shade(10, 4) < 0.1f);
-		Assert.True(shade(8, 7) > 0.5f);
+		Assert.True(Play.Shade(10, 4) < 0.1f);
+		Assert.True(Play.Shade(8, 7) > 0.5f);
 	}
 
 	[Fact]
@@ -306,8 +296,7 @@ public class JobTests {
 		string stage = Play.Stage(5, false, 1);
 		Play.Load("level1", Play.Doc(100, stage + "," + stage + "," + stage, "#######", "E.....X", "####5##"));
 		Level level = Level.instance;
-		level.SpawnGuardAt(2, 1);
-		Play.Tile(2, 1).guard.Direction = 180;
+		Play.SpawnGuard(2, 1).Direction = 180;
 		for (int night = 1; night <= 3; night++) {
 			Play.Frames(1);
 			Play.ClickGui(25, 25);
@@ -323,11 +312,7 @@ public class JobTests {
 
 	[Fact]
 	public void BuilderKeysPlaceMarkersAndSaveReloads() {
-		string dir = Path.Combine(Path.GetTempPath(), "builder-" + Guid.NewGuid());
-		Directory.CreateDirectory(Path.Combine(dir, "Assets", "Resources", "Levels"));
-		Directory.SetCurrentDirectory(Play.Root);
-		Directory.SetCurrentDirectory(dir);
-		Engine.Load("Builder");
+		string file = Play.LoadBuilder();
 		Play.Key("right");
 		Play.Key("up");
 		Play.Key("w");
@@ -342,16 +327,9 @@ public class JobTests {
 		Play.Key("x");
 		Play.Key("left");
 		Play.Key("backspace");
-		TextWriter console = Console.Out;
-		StringWriter log = new StringWriter();
-		Console.SetOut(log);
-		try {
-			Play.Key("s");
-		} finally {
-			Console.SetOut(console);
-		}
-		string saved = File.ReadAllText("Assets/Resources/Levels/newlevel.json");
-		Assert.Contains(saved, log.ToString());
+		string log = Play.Heard(() => Play.Key("s"));
+		string saved = File.ReadAllText(file);
+		Assert.Contains(saved, log);
 		using (System.Text.Json.JsonDocument doc = System.Text.Json.JsonDocument.Parse(saved)) {
 			Assert.Equal(1, doc.RootElement.GetProperty("walls").GetArrayLength());
 			Assert.Equal(0, doc.RootElement.GetProperty("valuables").GetArrayLength());
@@ -361,6 +339,5 @@ public class JobTests {
 		Engine.Frame();
 		Assert.True(Play.Find("Tile (1, 1)").transform.GetComponentInChildren<BoxCollider2D>().gameObject.activeSelf);
 		Assert.Equal(2, Engine.Objects.Count(g => g.name == "Entrance" || g.name == "Exit"));
-		Directory.SetCurrentDirectory(Play.Root);
 	}
 }

@@ -28,6 +28,20 @@ static class Play {
 		Engine.Frame();
 	}
 
+	/// <summary>
+	/// Builds the level editor in a new folder of its own, with saved as its level file when given;
+	/// returns the file it saves to.
+	/// </summary>
+	public static string LoadBuilder(string saved = null) {
+		string dir = Path.Combine(Path.GetTempPath(), "builder-" + Guid.NewGuid());
+		string file = Path.Combine(dir, "Assets", "Resources", "Levels", "newlevel.json");
+		Directory.CreateDirectory(Path.GetDirectoryName(file));
+		if (saved != null) File.WriteAllText(file, saved);
+		Directory.SetCurrentDirectory(dir);
+		Engine.Load("Builder");
+		return file;
+	}
+
 	public static void Frames(int n) {
 		for (int i = 0; i < n; i++) Engine.Frame();
 	}
@@ -86,6 +100,27 @@ static class Play {
 	public static GameObject Find(string name) { return Engine.Objects.FirstOrDefault(g => g.name == name); }
 
 	public static Tile Tile(int x, int y) { return Level.instance.GetTile(x, y); }
+
+	public static Guard SpawnGuard(int x, int y) {
+		Level.instance.SpawnGuardAt(x, y);
+		return Tile(x, y).guard;
+	}
+
+	/// <summary>The alpha of the shadow map's tile: 0 lit, 1 dark.</summary>
+	public static float Shade(int x, int y) { return Find("ShadowTile (" + x + ", " + y + ")").GetComponent<SpriteRenderer>().color.a; }
+
+	/// <summary>What the action wrote to the console.</summary>
+	public static string Heard(Action action) {
+		TextWriter console = Console.Out;
+		StringWriter heard = new StringWriter();
+		Console.SetOut(heard);
+		try {
+			action();
+		} finally {
+			Console.SetOut(console);
+		}
+		return heard.ToString();
+	}
 
 	public static void StartNight() {
 		LevelUIManager.instance.BeginGame();

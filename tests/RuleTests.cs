@@ -17,8 +17,7 @@ public class RuleTests {
 	[Fact]
 	public void SightNearRuleConeWrapRangeAndWalls() {
 		Play.Load("level1");
-		Level.instance.SpawnGuardAt(8, 4);
-		Guard guard = Play.Tile(8, 4).guard;
+		Guard guard = Play.SpawnGuard(8, 4);
 		Vector2 o = Centre(8, 4);
 		Assert.True(guard.CanSeeLocation(Centre(7, 4), o));
 		Assert.False(guard.CanSeeLocation(Centre(7, 3), o));
@@ -39,8 +38,7 @@ public class RuleTests {
 	[Fact]
 	public void GuardRoutesGoAroundWallsAndLookFromTheNearestSpot() {
 		Play.Load("level1");
-		Level.instance.SpawnGuardAt(7, 4);
-		Guard guard = Play.Tile(7, 4).guard;
+		Guard guard = Play.SpawnGuard(7, 4);
 		guard.AddWalkingNode(Play.Tile(9, 9));
 		List<Tile> path = guard.Path;
 		Assert.Equal(16, path.Count);
@@ -49,8 +47,7 @@ public class RuleTests {
 		guard.ClearPatrol();
 		guard.AddLookingNode(Play.Tile(9, 4));
 		Assert.Empty(guard.Path);
-		Level.instance.SpawnGuardAt(12, 4);
-		Guard other = Play.Tile(12, 4).guard;
+		Guard other = Play.SpawnGuard(12, 4);
 		other.AddLookingNode(Play.Tile(7, 9));
 		Assert.Equal(Play.Tile(7, 6), other.Path[7]);
 	}
@@ -58,8 +55,7 @@ public class RuleTests {
 	[Fact]
 	public void GuardWalksPatrolAndStopsToLook() {
 		Play.Load("level1");
-		Level.instance.SpawnGuardAt(7, 4);
-		Guard guard = Play.Tile(7, 4).guard;
+		Guard guard = Play.SpawnGuard(7, 4);
 		guard.AddWalkingNode(Play.Tile(11, 4));
 		guard.AddLookingNode(Play.Tile(7, 9));
 		Func<int, int, bool> on = (x, y) => (guard.transform.localPosition - Play.Tile(x, y).transform.localPosition).magnitude < 1e-4f;
@@ -170,35 +166,26 @@ public class RuleTests {
 	[Fact]
 	public void NightLightWrapsAcrossTheHalfTurn() {
 		Play.Load("level1");
-		Level.instance.SpawnGuardAt(8, 4);
-		Play.Tile(8, 4).guard.Direction = -170;
+		Play.SpawnGuard(8, 4).Direction = -170;
 		Play.StartNight();
 		Play.Frames(60);
-		Func<int, int, float> shade = (x, y) => Play.Find("ShadowTile (" + x + ", " + y + ")").GetComponent<SpriteRenderer>().color.a;
-		Assert.True(shade(6, 4) < 0.4f);
-		Assert.True(shade(10, 4) > 0.5f);
+		Assert.True(Play.Shade(6, 4) < 0.4f);
+		Assert.True(Play.Shade(10, 4) > 0.5f);
 	}
 
 	[Fact]
 	public void BuilderReloadsSavedLevelAsSavedAndBackspaceEditsIt() {
-		string dir = Path.Combine(Path.GetTempPath(), "builder-" + Guid.NewGuid());
-		string levels = Path.Combine(dir, "Assets", "Resources", "Levels");
-		Directory.CreateDirectory(levels);
 		string saved = "{\"width\":31,\"height\":31,\"name\":\"newlevel\",\"budget\":250,\"walls\":[{\"x\":2,\"y\":2},{\"x\":3,\"y\":2}],"
 			+ "\"valuables\":[{\"description\":\"Vase \\\"blue\\\"\",\"worth\":30,\"x\":5,\"y\":5}],\"entrances\":[{\"type\":\"vent\",\"x\":1,\"y\":1}],\"exits\":[{\"x\":4,\"y\":4}]}";
-		File.WriteAllText(Path.Combine(levels, "newlevel.json"), saved);
-		Directory.SetCurrentDirectory(Play.Root);
-		Directory.SetCurrentDirectory(dir);
-		Engine.Load("Builder");
+		string file = Play.LoadBuilder(saved);
 		Play.Key("s");
-		Assert.Equal(saved, File.ReadAllText(Path.Combine(levels, "newlevel.json")));
+		Assert.Equal(saved, File.ReadAllText(file));
 		Play.Key("right");
 		Play.Key("right");
 		Play.Key("up");
 		Play.Key("up");
 		Play.Key("backspace");
 		Play.Key("s");
-		Assert.Equal(saved.Replace("{\"x\":2,\"y\":2},", ""), File.ReadAllText(Path.Combine(levels, "newlevel.json")));
-		Directory.SetCurrentDirectory(Play.Root);
+		Assert.Equal(saved.Replace("{\"x\":2,\"y\":2},", ""), File.ReadAllText(file));
 	}
 }
