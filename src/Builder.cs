@@ -153,17 +153,17 @@ public class Builder : MonoBehaviour {
 			// Backspace is polled with GetKey, so while held it clears every marker and the wall
 			// on the cursor cell each frame, updating both the scene arrays and the document.
 			if(valuables[sx, sy] != null) {
-				Destroy(valuables[sx, sy]);
+				Destroy(valuables[sx, sy].gameObject);
 				valuables[sx, sy] = null;
 				RemoveFromPosition("valuables", sx, sy);
 			}
 			if(entrances[sx, sy] != null) {
-				Destroy(entrances[sx, sy]);
+				Destroy(entrances[sx, sy].gameObject);
 				entrances[sx, sy] = null;
 				RemoveFromPosition("entrances", sx, sy);
 			}
 			if(exits[sx, sy] != null) {
-				Destroy(exits[sx, sy]);
+				Destroy(exits[sx, sy].gameObject);
 				exits[sx, sy] = null;
 				RemoveFromPosition("exits", sx, sy);
 			}

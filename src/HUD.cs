@@ -291,7 +291,7 @@ public class HUD : MonoBehaviour {
 
     void MakeTooltip() {
         GUIStyle tooltipStyle = new GUIStyle();
-        tooltipStyle.active.background = Resources.Load<Texture2D>("Art/whitesquare");
+        tooltipStyle.normal.background = Resources.Load<Texture2D>("Art/whitesquare");
         tooltipStyle.normal.textColor = Color.white;
         tooltipStyle.richText = true;
         tooltipStyle.wordWrap = true;
@@ -319,7 +319,9 @@ public class HUD : MonoBehaviour {
 
     void ShowAlert() {
         if(alertTimer > 0f && alertText != string.Empty) {
-            alertTimer -= Time.deltaTime;
+            if(Event.current.type == EventType.Repaint) {
+                alertTimer -= Time.deltaTime;
+            }
 
             Color prev = GUI.color;
             Color fade = prev;

@@ -64,8 +64,10 @@ public class Intruder : MonoBehaviour
 		} else if (target != null && loot == null) {
 			mastermind.Capture(this,target);
 			path = createEscapePath();
-			path_iterator = path.GetEnumerator();
-			path_iterator.MoveNext();
+			if (path != null) {
+				path_iterator = path.GetEnumerator();
+				path_iterator.MoveNext();
+			}
 		} else {
 			mastermind.Escape(this);
 		}
@@ -79,7 +81,7 @@ public class Intruder : MonoBehaviour
 		}
 		List<PathTile> min_path = null;
 		foreach (List<PathTile> p in paths) {
-			if (min_path == null || p.Count < min_path.Count) {
+			if (p != null && (min_path == null || p.Count < min_path.Count)) {
 				min_path = p;
 			}
 		}
@@ -87,8 +89,8 @@ public class Intruder : MonoBehaviour
 	}
 
 	List<PathTile> CreatePath(PathTile goal) {
-		int x = Mathf.FloorToInt(transform.localPosition.x / Level.TILE_SIZE);
-		int y = Mathf.CeilToInt(transform.localPosition.y / Level.TILE_SIZE);
+		int x = Mathf.RoundToInt(transform.localPosition.x / Level.TILE_SIZE);
+		int y = Mathf.RoundToInt(transform.localPosition.y / Level.TILE_SIZE);
 		PathTile start = tiles[x, y];
 		List<PathTile> closedSet = new List<PathTile>();
 		List<PathTile> openSet = new List<PathTile>();
@@ -191,8 +193,10 @@ public class Intruder : MonoBehaviour
 	public void Run() {
 		target = null;
 		path = createEscapePath();
-		path_iterator = path.GetEnumerator();
-		path_iterator.MoveNext();
+		if (path != null) {
+			path_iterator = path.GetEnumerator();
+			path_iterator.MoveNext();
+		}
 	}
 
 	public void Captured(Guard captor) {

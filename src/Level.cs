@@ -228,7 +228,8 @@ public class Level : MonoBehaviour {
 			structures.Add (camera);
 			camera.Origin = tile;
 			tile.structure = camera;
-			camera.Terminal = GetListOfDefence<Terminal>()[0];
+			List<Terminal> terminals = GetListOfDefence<Terminal>();
+			if (terminals.Count > 0) camera.Terminal = terminals[0];
 			camera.Init();
 		} else if (budget < entityFactory.GetCost<SecurityCamera>()) {
 			LevelUIManager.instance.PushAlert("You can't afford that right now");
@@ -240,7 +241,7 @@ public class Level : MonoBehaviour {
 	}
 
 	public void SpawnTerminalAt(Tile tile) {
-		if (tile != null && tile.Open && budget >= entityFactory.GetCost<Terminal> ()) {
+		if (tile != null && tile.Open && tile.Down != null && tile.Down.Open && budget >= entityFactory.GetCost<Terminal> ()) {
 			Tile chairTile = GetTile (tile.x, tile.y - 1);
 			budget -= entityFactory.GetCost<Terminal>();
 			Terminal terminal = entityFactory.CreateEntity<Terminal> (defenceParent.transform, tile);
@@ -279,6 +280,7 @@ public class Level : MonoBehaviour {
 			if (typeof(Terminal) == structure.GetType ()) {
 				Terminal t = (Terminal)structure;
 				t.ChairTile.structure = null;
+				t.Origin.structure = null;
 				RemoveGuardAt (t.Origin.Down);
 			}
 			tile.structure = null;

@@ -100,7 +100,7 @@ public class Mastermind : MonoBehaviour {
 		Valuable valuable = null;
 		foreach (Valuable v in potential) {
 			randomResult -= v.worth;
-			if (randomResult <= 0) {
+			if (randomResult < 0) {
 				valuable = v;
 				break;
 			}

@@ -190,9 +190,9 @@ public class LevelUIManager : MonoBehaviour
 					if (typeof(Terminal) == d.GetType()) {
 						// A terminal takes two tiles, the hit tile and the one below it, and both
 						// must be open.
-						if (hit.Open && hit.Down.Open) {
+						if (hit.Open && hit.Down != null && hit.Down.Open) {
 							to = hit;
-						} else if (!hit.Down.Open) {
+						} else if (hit.Down == null || !hit.Down.Open) {
 							// alert user
 							PushAlert("Terminals Must have an open space below them");
 						}
@@ -229,15 +229,15 @@ public class LevelUIManager : MonoBehaviour
 					from.guard = null;
 					Guard g = (Guard)d;
 					g.RebuildRoute();
-					// Reassigning redraws the route the guard just rebuilt from its new position.
-					selectedTile = selectedTile;
 				}
 				to.Defence = d;
+				// Reassigning redraws the route a moved guard just rebuilt from its new position.
+				selectedTile = selectedTile;
 			} else if (canHandleClick && clickDownTile != null && x == clickDownTile.x && y == clickDownTile.y && level.Paused) {
 				// we clicked an actual tile!
 				if (RouteMode) {
 					// try to add this tile to the selected tile's route
-					if (level.isPassable(x,y)) {
+					if (level.isPassable(x,y) && selectedTile != null && selectedTile.guard != null) {
 						// In route mode a click on a passable tile appends it to the selected
 						// guard's sight or walk nodes, depending on SetSight.
 						if (SetSight) {

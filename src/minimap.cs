@@ -8,6 +8,9 @@
 using UnityEngine;
 
 public class Minimap : MonoBehaviour {
+	// Made once and kept, since a HideAndDontSave material is never freed by the engine.
+	static Material lineMaterial;
+
 	public static float SizeOnScreen {
 		// A quarter of the larger screen side: 1920x1080 gives 480 pixels.
 		get { return Mathf.Max(Screen.width,Screen.height)/4f; }
@@ -26,9 +29,11 @@ public class Minimap : MonoBehaviour {
 	void OnPostRender() {
 		GL.PushMatrix();
 
-		Material lineMaterial = new Material( "Shader \"Lines/Colored Blended\" {SubShader { Pass {     Blend SrcAlpha OneMinusSrcAlpha     ZWrite Off Cull Off Fog { Mode Off }     BindChannels {      Bind \"vertex\", vertex Bind \"color\", color }} } }" );
-		lineMaterial.hideFlags = HideFlags.HideAndDontSave;
-		lineMaterial.shader.hideFlags = HideFlags.HideAndDontSave;
+		if (!lineMaterial) {
+			lineMaterial = new Material( "Shader \"Lines/Colored Blended\" {SubShader { Pass {     Blend SrcAlpha OneMinusSrcAlpha     ZWrite Off Cull Off Fog { Mode Off }     BindChannels {      Bind \"vertex\", vertex Bind \"color\", color }} } }" );
+			lineMaterial.hideFlags = HideFlags.HideAndDontSave;
+			lineMaterial.shader.hideFlags = HideFlags.HideAndDontSave;
+		}
 		lineMaterial.SetPass(0);
 
 		// draw the ui border thing

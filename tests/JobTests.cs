@@ -87,15 +87,19 @@ public class JobTests {
 	[Fact]
 	public void PlaceCameraReportsToTerminalAndRemoveRefunds() {
 		Play.Load("level1");
+		Level.instance.SpawnCameraAt(1, 3);
+		SecurityCamera early = (SecurityCamera)Play.Tile(1, 3).structure;
+		Assert.Null(early.Terminal);
 		Level.instance.SpawnTerminalAt(9, 4);
+		Assert.Same(Play.Tile(9, 4).structure, early.Terminal);
 		Play.ClickTile(12, 4);
 		Play.ClickGui(SecondX, PanelY);
 		SecurityCamera camera = (SecurityCamera)Play.Tile(12, 4).structure;
 		Assert.Same(Play.Tile(9, 4).structure, camera.Terminal);
-		Assert.Equal(100, Level.instance.Budget);
+		Assert.Equal(0, Level.instance.Budget);
 		Play.ClickGui(PanelX, PanelY);
 		Assert.Null(Play.Tile(12, 4).structure);
-		Assert.Equal(200, Level.instance.Budget);
+		Assert.Equal(100, Level.instance.Budget);
 	}
 
 	[Fact]
@@ -127,12 +131,22 @@ public class JobTests {
 		Assert.Same(guard, Play.Tile(9, 4).guard);
 		Assert.Equal(9 * 0.64f, guard.transform.localPosition.x, 4);
 		Assert.True(Play.Shows("You can't place that there"));
+		Level.instance.SpawnTerminalAt(12, 4);
+		Structure terminal = Play.Tile(12, 4).structure;
+		Play.ClickTile(12, 4);
+		Play.Drag(Play.Pixel(12, 4), Play.Pixel(2, 0));
+		Assert.Same(terminal, Play.Tile(12, 4).structure);
+		Assert.Equal(12 * 0.64f, terminal.transform.localPosition.x, 4);
+		Assert.True(Play.Shows("Terminals Must have an open space below them"));
 	}
 
 	[Fact]
 	public void PatrolRouteByRightClicksLookModeClearAndRouteMode() {
 		Play.Load("level1");
 		Guard guard = Play.SpawnGuard(7, 4);
+		LevelUIManager.instance.RouteButtonPressed();
+		Assert.DoesNotContain("Error", Play.Heard(() => Play.ClickTile(11, 4)));
+		LevelUIManager.instance.RouteButtonPressed();
 		Play.ClickTile(7, 4);
 		Play.ClickTile(9, 9, 1);
 		Assert.Contains(Play.Tile(9, 9), guard.WalkNodes);

@@ -90,6 +90,24 @@ public class RuleTests {
 		Assert.DoesNotContain(Play.Tile(3, 3), walked);
 		Assert.Contains(Play.Tile(3, 0), walked);
 		Assert.Equal(Play.Tile(6, 3), walked[walked.Count - 1]);
+		// An exit that can't be reached is passed over, and a level with none raises no error.
+		Play.Load("level1", Play.Doc(0, Play.Stage(30, false, 5), "#########", "E..1...X#", "#########", "X########"));
+		Play.StartNight();
+		next = Level.instance.GetListOfIntruders()[0];
+		Assert.True(Play.Until(() => next.x == 7, 300));
+		Play.Load("level1", Play.Doc(0, Play.Stage(30, false, 5), "#######", "E..1..#", "#######"));
+		Assert.DoesNotContain("Error", Play.Heard(() => {
+			Play.StartNight();
+			Assert.True(Play.Until(() => Level.instance.Lost, 300));
+		}));
+		// A path starts on the intruder's own tile, here a door at x 15 beside a wall.
+		Play.Load("level1", Play.Doc(0, Play.Stage(30, false, 5), "#################", "###############E#", "#1.............X#", "#################"));
+		Play.StartNight();
+		next = Level.instance.GetListOfIntruders()[0];
+		Assert.True(Play.Until(() => {
+			Assert.True(Play.Tile(next.x, next.y).passable);
+			return next.loot != null;
+		}, 300));
 	}
 
 	[Fact]
@@ -153,6 +171,8 @@ public class RuleTests {
 		level.SpawnTerminalAt(9, 4);
 		level.SpawnGuardAt(9, 3);
 		level.SpawnGuardAt(9, 4);
+		level.SpawnTerminalAt(9, 5);
+		level.SpawnTerminalAt(2, 0);
 		Assert.Equal(2, level.GetListOfDefence().Count);
 		Assert.Equal(200, level.Budget);
 		Play.Load("level1", Play.Doc(0, Play.Stage(5, false, 10), "#######", "E..1..X", "#######"));
