@@ -52,7 +52,7 @@ public class Builder : MonoBehaviour {
 				Tile temp = (Tile)Instantiate(tilePrefab);
 				temp.transform.parent = transform;
 				// Tiles are 0.64 units apart, so tile (3, 2) sits at local (1.92, 1.28).
-				temp.transform.localPosition = new Vector3(i * 0.64f, j * 0.64f, 0);
+				temp.transform.localPosition = new Vector3(i * Level.TILE_SIZE, j * Level.TILE_SIZE, 0);
 				temp.name = "Tile (" + i + ", " + j + ")";
 				tiles[i, j] = temp;
 			}

@@ -28,13 +28,13 @@ public abstract class Defence : MonoBehaviour {
 	public int x {
 		get {
 			// Grid column from position, e.g. local x 1.92 gives 3.
-			return Mathf.RoundToInt(transform.localPosition.x / 0.64f);
+			return Mathf.RoundToInt(transform.localPosition.x / Level.TILE_SIZE);
 		}
 	}
 
 	public int y {
 		get {
-			return Mathf.RoundToInt(transform.localPosition.y / 0.64f);
+			return Mathf.RoundToInt(transform.localPosition.y / Level.TILE_SIZE);
 		}
 	}
 
@@ -111,24 +111,23 @@ public abstract class Defence : MonoBehaviour {
 	}
 
 	public bool CanSeeLocation (Intruder intruder, bool ignoreAngle = false) {
-		// The 0.32 offsets shift positions from a tile corner to its centre, half the 0.64
-		// spacing.
-		return CanSeeLocation(new Vector2(intruder.transform.position.x + 0.32f, intruder.transform.position.y + 0.32f), ignoreAngle);
+		// The half-tile offsets shift positions from a tile corner to its centre.
+		return CanSeeLocation(new Vector2(intruder.transform.position.x + Level.TILE_SIZE/2, intruder.transform.position.y + Level.TILE_SIZE/2), ignoreAngle);
 	}
 
     public bool CanSeeLocation (Tile dest, Tile origin, bool ignoreAngle = false) {
 
-        return CanSeeLocation(new Vector2(dest.x * 0.64f + 0.32f, dest.y * 0.64f + 0.32f), new Vector2(origin.x * 0.64f + 0.32f, origin.y * 0.64f + 0.32f), ignoreAngle);
+        return CanSeeLocation(new Vector2(dest.x * Level.TILE_SIZE + Level.TILE_SIZE/2, dest.y * Level.TILE_SIZE + Level.TILE_SIZE/2), new Vector2(origin.x * Level.TILE_SIZE + Level.TILE_SIZE/2, origin.y * Level.TILE_SIZE + Level.TILE_SIZE/2), ignoreAngle);
     }
 
     public bool CanSeeLocation (Vector2 dest, bool ignoreAngle = false) {
 
-        return CanSeeLocation(dest, new Vector2(transform.position.x + 0.32f, transform.position.y + 0.32f), ignoreAngle);
+        return CanSeeLocation(dest, new Vector2(transform.position.x + Level.TILE_SIZE/2, transform.position.y + Level.TILE_SIZE/2), ignoreAngle);
     }
 
     public bool CanSeeLocation (Tile dest, bool ignoreAngle = false) {
 
-        return CanSeeLocation(new Vector2(dest.x * 0.64f + 0.32f, dest.y * 0.64f + 0.32f), new Vector2(transform.position.x + 0.32f, transform.position.y + 0.32f), ignoreAngle);
+        return CanSeeLocation(new Vector2(dest.x * Level.TILE_SIZE + Level.TILE_SIZE/2, dest.y * Level.TILE_SIZE + Level.TILE_SIZE/2), new Vector2(transform.position.x + Level.TILE_SIZE/2, transform.position.y + Level.TILE_SIZE/2), ignoreAngle);
     }
 
     public bool CanSeeLocation (Vector2 dest, Vector2 origin, bool ignoreAngle = false) {
@@ -162,14 +161,14 @@ public abstract class Defence : MonoBehaviour {
         if(!ignoreAngle && Mathf.Abs(angle) >= rangeAngle / 2) return false;
 
         //  No point checking if we're outside of range
-        if(diff.magnitude >= 1.9839998f) {
+        if(diff.magnitude >= Level.TILE_SIZE * 3.1f) {
             return false;
         }
 
 		// Casts only from origin to dest; the destination tile's own wall is exempt so a wall can
 		// itself be seen, but any other Opaque collider on the way blocks sight.
 		RaycastHit2D[] hitInfo = Physics2D.RaycastAll(origin, diff.normalized, diff.magnitude);
-        Tile destTile = Level.instance.GetTile(Mathf.FloorToInt(dest.x / 0.64f), Mathf.FloorToInt(dest.y / 0.64f));
+        Tile destTile = Level.instance.GetTile(Mathf.FloorToInt(dest.x / Level.TILE_SIZE), Mathf.FloorToInt(dest.y / Level.TILE_SIZE));
 
 		foreach(RaycastHit2D hit in hitInfo) {
 			GameObject go = hit.collider.gameObject;

@@ -118,8 +118,8 @@ public class Guard : Defence
 			foreach (var intruder in inRange)
 			{
 				var pos = Vector2.zero;
-				pos.x = intruder.transform.position.x + 0.32f;
-				pos.y = intruder.transform.position.y + 0.32f;
+				pos.x = intruder.transform.position.x + Level.TILE_SIZE/2;
+				pos.y = intruder.transform.position.y + Level.TILE_SIZE/2;
 				if (CanSeeLocation(pos))
 				{
 					Capture(intruder);
@@ -130,7 +130,7 @@ public class Guard : Defence
 	}
 	protected virtual void Capture(Intruder intruder)
 	{
-		var offset = new Vector3(0.32f, 0.32f, 0.5f);
+		var offset = new Vector3(Level.TILE_SIZE/2, Level.TILE_SIZE/2, 0.5f);
 		var s = transform.position + offset;
 		var e = intruder.transform.position + offset;
 		e.z = s.z;
@@ -149,7 +149,7 @@ public class Guard : Defence
 			patrol_iterator.MoveNext();
 		}
 		var node = patrol_iterator.Current;
-		var obj = new Vector3(node.Objective.x * 0.64f, node.Objective.y * 0.64f, transform.localPosition.z);
+		var obj = new Vector3(node.Objective.x * Level.TILE_SIZE, node.Objective.y * Level.TILE_SIZE, transform.localPosition.z);
 		if (path.Count > 0 && lineAlpha <= 0)
 		{
 			var distance = speed * Time.deltaTime;
@@ -163,8 +163,8 @@ public class Guard : Defence
 				var start = transform.localPosition;
 				var next = path_iterator.Current;
 				var end = start;
-				end.x = next.x * 0.64f;
-				end.y = next.y * 0.64f;
+				end.x = next.x * Level.TILE_SIZE;
+				end.y = next.y * Level.TILE_SIZE;
 				var dist = (end - start).magnitude;
 				if (dist > distance)
 				{
@@ -193,7 +193,7 @@ public class Guard : Defence
 				patrol_iterator.MoveNext();
 			}
 			node = patrol_iterator.Current;
-			obj = new Vector3(node.Objective.x * 0.64f, node.Objective.y * 0.64f, transform.localPosition.z);
+			obj = new Vector3(node.Objective.x * Level.TILE_SIZE, node.Objective.y * Level.TILE_SIZE, transform.localPosition.z);
 		}
 		Vector3 dir_to_obj = transform.localPosition - old_position;
 		if (node.nodeType == PatrolNode.Type.LOOK && transform.localPosition == obj)

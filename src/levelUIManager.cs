@@ -133,8 +133,8 @@ public class LevelUIManager : MonoBehaviour
 		Vector3 camPos = mainCamera.transform.position;
 		// Centres the camera on the middle tile: width 11 gives 11/2 = 5 in integer division, so x
 		// = 5*.64 + .32 = 3.52.
-		camPos.x = level.width/2 * .64f + (.64f/2);
-		camPos.y = level.height/2 * .64f + (.64f/2);
+		camPos.x = level.width/2 * Level.TILE_SIZE + (Level.TILE_SIZE/2);
+		camPos.y = level.height/2 * Level.TILE_SIZE + (Level.TILE_SIZE/2);
 		mainCamera.transform.position = camPos;
 
 		editBGMusic.volume = 1;
@@ -156,8 +156,8 @@ public class LevelUIManager : MonoBehaviour
 
 		Vector3 worldPoint = mainCamera.ScreenToWorldPoint(Input.mousePosition);
 		// Tiles are .64 world units wide, so a world x of 1.0 lands in column floor(1.0/.64) = 1.
-		int x = Mathf.FloorToInt(worldPoint.x / .64f);
-		int y = Mathf.FloorToInt(worldPoint.y / .64f);
+		int x = Mathf.FloorToInt(worldPoint.x / Level.TILE_SIZE);
+		int y = Mathf.FloorToInt(worldPoint.y / Level.TILE_SIZE);
 
 		//////////////////////////
 		////// Mouse Button //////
@@ -307,8 +307,8 @@ public class LevelUIManager : MonoBehaviour
 							Vector3 newPos = curMouse;
 							// Shifts by half a tile so the defence sits centred under the cursor,
 							// matching the half-tile offset Start uses to centre on a tile.
-							newPos.x -= .64f/2;
-							newPos.y -= .64f/2;
+							newPos.x -= Level.TILE_SIZE/2;
+							newPos.y -= Level.TILE_SIZE/2;
 							newPos.z = d.transform.localPosition.z;
 							d.transform.localPosition = newPos;
 						}
@@ -344,14 +344,14 @@ public class LevelUIManager : MonoBehaviour
 	/// </summary>
 	void SetCameraPosition(Vector3 camPos) {
 		// limit it
-		if (level.height * .64f < camPos.y) {
-			camPos.y = level.height * .64f;
+		if (level.height * Level.TILE_SIZE < camPos.y) {
+			camPos.y = level.height * Level.TILE_SIZE;
 		}
 		else if (camPos.y < 0) {
 			camPos.y = 0;
 		}
-		if (level.width * .64f < camPos.x) {
-			camPos.x = level.width * .64f;
+		if (level.width * Level.TILE_SIZE < camPos.x) {
+			camPos.x = level.width * Level.TILE_SIZE;
 		}
 		else if (camPos.x < 0) {
 			camPos.x = 0;
@@ -368,8 +368,8 @@ public class LevelUIManager : MonoBehaviour
 		Vector2 br_mapspace = Input.mousePosition;
 		br_mapspace = br_mapspace / Minimap.SizeOnScreen;
 		Vector3 camPos = mainCamera.transform.localPosition;
-		camPos.x = br_mapspace.x * Level.instance.width * .64f;
-		camPos.y = br_mapspace.y * Level.instance.height * .64f;
+		camPos.x = br_mapspace.x * Level.instance.width * Level.TILE_SIZE;
+		camPos.y = br_mapspace.y * Level.instance.height * Level.TILE_SIZE;
 		SetCameraPosition(camPos);
 	}
 

@@ -53,7 +53,7 @@ public class Minimap : MonoBehaviour {
 		GL.MultMatrix(Matrix4x4.TRS(botleft,transform.localRotation,transform.localScale));
 
 		// scale is size
-		float scale = size / (Mathf.Max(Level.instance.width,Level.instance.height)*.64f);
+		float scale = size / (Mathf.Max(Level.instance.width,Level.instance.height)*Level.TILE_SIZE);
 
 		GL.Begin(GL.QUADS);
 		for (int i = 0; i < Level.instance.width; i++) {
@@ -90,8 +90,8 @@ public class Minimap : MonoBehaviour {
 				c.a = .5f;
 
 				// find the points
-				Vector2 tl = new Vector2(i*.64f*scale,j*.64f*scale);
-				Vector2 br = new Vector2((i+1)*.64f*scale,(j+1)*.64f*scale);
+				Vector2 tl = new Vector2(i*Level.TILE_SIZE*scale,j*Level.TILE_SIZE*scale);
+				Vector2 br = new Vector2((i+1)*Level.TILE_SIZE*scale,(j+1)*Level.TILE_SIZE*scale);
 
 				GL.Color(c);
 				GL.Vertex3(tl.x, tl.y, 0);
