@@ -74,19 +74,19 @@ public class PathingGrid : MonoBehaviour {
 				SpriteRenderer x = getSprite(nodeSprite);
 				x.transform.localPosition = tile.transform.localPosition;
 			}
-			string prefabName = "Art/path_";
+			string artPath = "Art/path_";
 			// Arrow sits on the previous tile and names the step toward this one: prev (3,2) to
 			// tile (2,2) loads Art/path_left at (3,2).
 			if (tile.x < prev.x) {
-				prefabName += "left";
+				artPath += "left";
 			} else if (tile.x > prev.x) {
-				prefabName += "right";
+				artPath += "right";
 			} else if (tile.y < prev.y) {
-				prefabName += "down";
+				artPath += "down";
 			} else if (tile.y > prev.y) {
-				prefabName += "up";
+				artPath += "up";
 			}
-			SpriteRenderer t = getSprite(Resources.Load<Sprite>(prefabName));
+			SpriteRenderer t = getSprite(Resources.Load<Sprite>(artPath));
 			t.transform.localPosition = prev.transform.localPosition;
 			prev = tile;
 		}

@@ -37,17 +37,17 @@ public class Minimap : MonoBehaviour {
 		lineMaterial.SetPass(0);
 
 		// draw the ui border thing
-		Vector3 topright = Vector3.zero;
-		topright.y += SizeOnScreen;
-		topright = camera.ScreenToWorldPoint(topright);
+		Vector3 maptopleft = Vector3.zero;
+		maptopleft.y += SizeOnScreen;
+		maptopleft = camera.ScreenToWorldPoint(maptopleft);
 		Vector3 botleft = camera.ScreenToWorldPoint(Vector3.zero);
 		botleft.z = 0;
 		// World-space height of the minimap square, found by projecting its pixel corners through
 		// the camera.
-		float size = (topright.y - botleft.y);
+		float size = (maptopleft.y - botleft.y);
 
-		Vector3 botright = new Vector3(Screen.width, Screen.height,0);
-		botright = camera.ScreenToWorldPoint(botright);
+		Vector3 topright = new Vector3(Screen.width, Screen.height,0);
+		topright = camera.ScreenToWorldPoint(topright);
 
 		// set up matrix to be relative to the botleft
 		GL.MultMatrix(Matrix4x4.TRS(botleft,transform.localRotation,transform.localScale));
@@ -119,18 +119,18 @@ public class Minimap : MonoBehaviour {
 		botleft *= scale;
 		botleft.x = Mathf.Max(0,botleft.x);
 		botleft.y = Mathf.Max(0,botleft.y);
-		botright *= scale;
-		botright.x = Mathf.Min(size,botright.x);
-		botright.y = Mathf.Min(size,botright.y);
+		topright *= scale;
+		topright.x = Mathf.Min(size,topright.x);
+		topright.y = Mathf.Min(size,topright.y);
 
 		GL.Color(Color.yellow);
 		GL.Vertex3(botleft.x, botleft.y, 0);
-		GL.Vertex3(botright.x, botleft.y, 0);
-		GL.Vertex3(botright.x, botleft.y, 0);
-		GL.Vertex3(botright.x, botright.y, 0);
-		GL.Vertex3(botright.x, botright.y, 0);
-		GL.Vertex3(botleft.x, botright.y, 0);
-		GL.Vertex3(botleft.x, botright.y, 0);
+		GL.Vertex3(topright.x, botleft.y, 0);
+		GL.Vertex3(topright.x, botleft.y, 0);
+		GL.Vertex3(topright.x, topright.y, 0);
+		GL.Vertex3(topright.x, topright.y, 0);
+		GL.Vertex3(botleft.x, topright.y, 0);
+		GL.Vertex3(botleft.x, topright.y, 0);
 		GL.Vertex3(botleft.x, botleft.y, 0);
 
 
